@@ -726,8 +726,6 @@ public class StoreKit : MonoBehaviour{
 		if(!showPaidOn){
 			showPaidOn = true;
 			
-			showLoading(null);
-			
 			if(buttonRoot){
 				Destroy(buttonRoot.gameObject);
 			}
@@ -797,6 +795,8 @@ public class StoreKit : MonoBehaviour{
 					times++;
 					
 				}
+				
+				showLoading(null);//after the buttons are made: they are copies of the inactive buttonBase
 				
 				foreach(Transform T in buttonT){
 					float time = 0;
