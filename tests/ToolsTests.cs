@@ -63,6 +63,8 @@ public class ToolsTests{
 		Assert.Null(t[1,0]);//wider than the header: left out
 		Assert.Equal(("3",null,"z"), (t[2,0],t[2,1],t[2,2]));
 		Assert.Null(FileCSV.read("id,name\n"));
+		string[,] last = FileCSV.read("id,name\n1,a\n2,b");//no newline after the last row
+		Assert.Equal((2,"2","b"), (FileCSV.length(last,0),last[1,0],last[1,1]));
 	}
 
 	[Fact]

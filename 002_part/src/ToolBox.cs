@@ -200,14 +200,15 @@ public class Do{
 
     public static string[,] read(string info) {
         string[] lines = info.Split('\n');
-        if(lines.Length>2){
+        int rows = lines.Length-(lines[lines.Length-1].Length>0?1:2);//the last line may end without a newline
+        if(rows>0){
 			
 			string[] first=Math.SplitLine(lines[0]);
 			if(first.Length==0){
 				return null;
 			}
 			
-			string[,] array = new string[lines.Length-2,first.Length];
+			string[,] array = new string[rows,first.Length];
 			for (int a = 1; a < lines.Length; a++) {
 				
 				string[] pice=Math.SplitLine(lines[a]);
