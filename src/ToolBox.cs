@@ -752,7 +752,7 @@ public class StoreKit : MonoBehaviour{
 				}else{
 					if(_productsOn){
 						if(!IAP.unlock){
-							if(IAP.money < 9999999){
+							if(IAP.money < IAP.moneyMax){
 								makeList.Add(list[i]);
 							}
 						}
