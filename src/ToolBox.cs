@@ -63,9 +63,9 @@ public static class ToolBinding{
 
 	public static string changeNumber(string V){
 		for(int i=Mathf.CeilToInt(V.Length/3f)-1,a=0;a<i;a++){
-			int i2=3+a*4;
-			int len = V.Length - (3 + a * 4);
-			V = V.Substring(0,len) + "," + V.Substring(len, i2);
+			int tail=3+a*4;
+			int len = V.Length - tail;
+			V = V.Substring(0,len) + "," + V.Substring(len, tail);
 		}
 		return V;
 	}
@@ -239,10 +239,7 @@ public class FileUtilities{
 	
 	public static string ReadString(string path){
 		byte[] bytes = FileUtilities.ReadFile(path);
-		if (bytes.Length == 0){
-			bytes = null;
-		}
-		return bytes==null?null:encoding.GetString(bytes);
+		return bytes.Length==0?null:encoding.GetString(bytes);
 	}
 	
 	public static byte[] ReadFile(string path){
@@ -477,7 +474,7 @@ public class Math{
 	 */
 	public static bool isTrue(string info){
 		info = info.ToLower();
-		return info=="1" || info=="true" || info=="yes" ? true : false;
+		return info=="1" || info=="true" || info=="yes";
 	}
 	
 	public static float strDeg2Rad(string info){
@@ -584,7 +581,6 @@ public class StoreKit : MonoBehaviour{
 		if(cam && canTouch && !onPurchase){
 			if(Input.GetKeyUp(KeyCode.Mouse0)){
 				RaycastHit hit;
-				hit = new RaycastHit();
 				if(Physics.Raycast(cam.ScreenPointToRay(Input.mousePosition),out hit,100,1<<14)){
 					StartCoroutine(jumpTouch(hit.transform));
 				}
