@@ -113,9 +113,9 @@ public class playerInfo{
 	static XmlSerializer serializer = new XmlSerializer(typeof(playerInfo));
 
 	public string Serialize(){
-		var stringWriter = new StringBuilder();
-		serializer.Serialize(XmlWriter.Create(stringWriter),this);
-		return stringWriter.ToString();
+		var builder = new StringBuilder();
+		serializer.Serialize(XmlWriter.Create(builder),this);
+		return builder.ToString();
 	}
 
 	public static playerInfo Deserialize(string serializedData){
@@ -141,9 +141,9 @@ public class shootBallInfo{
 	static XmlSerializer serializer = new XmlSerializer(typeof(shootBallInfo));
 	
 	public string Serialize(){
-		var stringWriter = new StringBuilder();
-		serializer.Serialize(XmlWriter.Create(stringWriter),this);
-		return stringWriter.ToString();
+		var builder = new StringBuilder();
+		serializer.Serialize(XmlWriter.Create(builder),this);
+		return builder.ToString();
 	}
 	
 	public static shootBallInfo Deserialize(string serializedData) 
@@ -164,9 +164,9 @@ public class dropGroundInfo{
 	static XmlSerializer serializer = new XmlSerializer(typeof(dropGroundInfo));
 	
 	public string Serialize(){
-		var stringWriter = new StringBuilder();
-		serializer.Serialize(XmlWriter.Create(stringWriter),this);
-		return stringWriter.ToString();
+		var builder = new StringBuilder();
+		serializer.Serialize(XmlWriter.Create(builder),this);
+		return builder.ToString();
 	}
 	
 	public static dropGroundInfo Deserialize(string serializedData){
