@@ -146,8 +146,7 @@ public class shootBallInfo{
 		return builder.ToString();
 	}
 	
-	public static shootBallInfo Deserialize(string serializedData) 
-	{
+	public static shootBallInfo Deserialize(string serializedData){
 		return serializer.Deserialize(new StringReader(serializedData)) as shootBallInfo;
 	}
 }
@@ -196,7 +195,9 @@ public class Do{
 			}
 		}
 	}
-}public class FileCSV{
+}
+
+public class FileCSV{
 
     public static string[,] read(string info) {
         string[] lines = info.Split('\n');
@@ -775,8 +776,7 @@ public class StoreKit : MonoBehaviour{
 
 					Material mat = P.mat2!=null && P.id == baseKitP.id && Application.platform == RuntimePlatform.Android ? P.mat2 : P.mat;
 					
-					Transform newButton = (Instantiate(buttonBase) as 
-					                       GameObject).transform;
+					Transform newButton = (Instantiate(buttonBase) as GameObject).transform;
 					newButton.name = P.id;
 					newButton.parent = buttonRoot;
 					newButton.localEulerAngles = newButton.localScale = Vector3.zero;
